@@ -1,0 +1,7 @@
+namespace belvaLio
+{
+    public interface IDevice
+    {
+        string GetIdentifier();
+    }
+}

@@ -1,0 +1,7 @@
+namespace belvaLio.Services
+{
+	public interface IUserInterface
+	{
+		void SetStatusBarVisibility(bool visibility);
+	}
+}
