@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Plugin.DeviceInfo;
-using WorldInfo;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using belvaLio.Pages;
@@ -27,6 +26,7 @@ namespace belvaLio
         public static LoginModel UserDetails { set; get; }
         public static string DeviceToken = string.Empty;
         public static String selectedSchool { get; set; }
+        ToastConfig toastConfig;
 
         public App()
         {

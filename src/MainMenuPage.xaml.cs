@@ -3,7 +3,6 @@ using System;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using WorldInfo;
 using belvaLio.Pages;
 using belvaLio.Services;
 using belvaLio.Common;

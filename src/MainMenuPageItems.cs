@@ -10,5 +10,6 @@ namespace belvaLio
         public int Id { get; set; }
         public string Title { get; set; }
         public ImageSource IconSource { get; set; }
+        public Color bgcolor { get; set; }
     }
 }

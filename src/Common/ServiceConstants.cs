@@ -17,7 +17,7 @@ namespace belvaLio.Common
 		public static string staffphotoURL = "uploads/employee_image/";
 		public static string attendantphotoURL = mainImageURL + "attendant_image/";
 
-		public static readonly string RemoteHost = "cloud.transitportal.example";
+		public static string RemoteHost = "cloud.transitportal.example";
 
 		public static readonly string ErrorMessage = "There might be issue with your internet connection or server not responding. Please check your internet first and try again.";
 		public static readonly string DataErrorMessage = "There might be issue with your internet connection or server not responding. Please check your internet first and try again.";

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using belvaLio.Common;
 using belvaLio.Helpers;
 using belvaLio.Models;
-using belvaLio.Renderers;
 using belvaLio.Services;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Connectivity;

@@ -11,7 +11,6 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using belvaLio.Models;
 using belvaLio.Helpers;
-using belvaLio.Model;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Permissions.Abstractions;
 #endregion

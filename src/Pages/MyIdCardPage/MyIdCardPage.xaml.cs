@@ -4,7 +4,6 @@ using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Common;
-using static belvaLio.Model.PesengerModel;
 
 namespace belvaLio.Pages.MyIdCardPage
 {

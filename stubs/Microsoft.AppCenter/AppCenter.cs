@@ -1,0 +1,39 @@
+// Stand-in for the Microsoft.AppCenter packages (not served here): a reporting service that prints what it is sent.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static bool Started { get; private set; }
+
+        public static void Start(string appSecret, params Type[] services)
+        {
+            Started = true;
+            Console.WriteLine("[appcenter] started: " + string.Join(", ", services.Select(s => s.Name)));
+        }
+    }
+}
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public static class Analytics
+    {
+    }
+}
+
+namespace Microsoft.AppCenter.Crashes
+{
+    public static class Crashes
+    {
+        public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
+        {
+            var line = "[crash] " + exception?.Message;
+            if (properties != null && properties.Count > 0)
+                line += " " + string.Join("; ", properties.Select(p => p.Key + "=" + p.Value));
+            Console.WriteLine(line);
+        }
+    }
+}

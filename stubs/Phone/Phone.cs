@@ -1,0 +1,367 @@
+// Stand-in for the phone and its Android platform head (no phone here): it gives the shared code what a
+// Xamarin.Forms platform gives it (a main thread, timers, a ticker, alerts, Appearing/Disappearing, the
+// app's platform services), creates App, starts it and prints what it shows, one line each.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using belvaLio;
+using belvaLio.Common;
+using belvaLio.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone
+{
+    public static class Phone
+    {
+        public const string DefaultUrl = "http://127.0.0.1:443/fleet/api/";
+
+        // The answer the user gives to an alert with two buttons: the accept button unless a test says otherwise.
+        public static bool AcceptAlerts = true;
+
+        static MainThread main;
+        static readonly List<string> lines = new List<string>();
+        static List<Page> visible = new List<Page>();
+        static readonly HashSet<object> hooked = new HashSet<object>();
+        static bool rendering, dirty;
+
+        public static void Main(string[] args)
+        {
+            Start(args.Length > 0 ? args[0] : DefaultUrl);
+            while (Console.ReadLine() != null)
+            {
+            }
+        }
+
+        // Points the app at the web service, creates App as the platform head does and starts it.
+        public static App Start(string url = DefaultUrl)
+        {
+            if (main == null)
+                Setup();
+            ServiceConstants.mainURL = url + "index.php?admin";
+            ServiceConstants.RemoteHost = new Uri(url).Host;
+            var app = Invoke(() =>
+            {
+                var created = new App();
+                created.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage) && Application.Current == created)
+                        Render();
+                };
+                Render();
+                created.SendStart();
+                return created;
+            });
+            main.Post(_ => MessagingCenter.Send("push-" + Identifier(), "PushToken"), null);
+            return app;
+        }
+
+        public static IReadOnlyList<string> Lines
+        {
+            get { lock (lines) return lines.ToList(); }
+        }
+
+        public static void ClearLines()
+        {
+            lock (lines) lines.Clear();
+        }
+
+        // Runs the function on the main thread and waits for it.
+        public static T Invoke<T>(Func<T> function)
+        {
+            if (Thread.CurrentThread == main.Thread)
+                return function();
+            var done = new TaskCompletionSource<T>();
+            main.Post(_ =>
+            {
+                try { done.SetResult(function()); }
+                catch (Exception ex) { done.SetException(ex); }
+            }, null);
+            return done.Task.GetAwaiter().GetResult();
+        }
+
+        public static void Invoke(Action action)
+        {
+            Invoke(() => { action(); return true; });
+        }
+
+        // Waits until the condition, checked on the main thread, holds.
+        public static void WaitFor(Func<bool> condition, int milliseconds = 15000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!Invoke(condition))
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("Not seen; the phone printed:\n" + string.Join("\n", Lines));
+                Thread.Sleep(50);
+            }
+        }
+
+        public static void WaitForLine(string text, int milliseconds = 15000)
+        {
+            WaitFor(() => Lines.Any(l => l.Contains(text)), milliseconds);
+        }
+
+        static void Setup()
+        {
+            Console.SetOut(TextWriter.Synchronized(new Screen(Console.Out)));
+            main = new MainThread();
+            Device.PlatformServices = new PlatformServices();
+            Device.Info = new ScreenInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            DependencyService.RegisterSingleton<IUserInterface>(new UserInterface());
+            DependencyService.RegisterSingleton<IDevice>(new PhoneDevice());
+            MessagingCenter.Subscribe<Page, AlertArguments>(main, Page.AlertSignalName, (page, alert) =>
+            {
+                Console.WriteLine("[alert] " + alert.Title + ": " + alert.Message);
+                alert.SetResult(alert.Accept != null && AcceptAlerts);
+            });
+        }
+
+        // What a renderer does when the shown pages change: enables the new ones and raises Appearing
+        // and Disappearing.
+        static void Render()
+        {
+            if (rendering)
+            {
+                dirty = true;
+                return;
+            }
+            rendering = true;
+            try
+            {
+                do
+                {
+                    dirty = false;
+                    var now = new List<Page>();
+                    Collect(Application.Current?.MainPage, now);
+                    var gone = visible.Where(p => !now.Contains(p)).Reverse().ToList();
+                    var shown = now.Where(p => !visible.Contains(p)).ToList();
+                    visible = now;
+                    foreach (var page in gone)
+                        page.SendDisappearing();
+                    foreach (var page in shown)
+                    {
+                        page.IsPlatformEnabled = true;
+                        if (page is ContentPage)
+                            Console.WriteLine("[page] " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title));
+                        page.SendAppearing();
+                    }
+                } while (dirty);
+            }
+            finally
+            {
+                rendering = false;
+            }
+        }
+
+        static void Collect(Page page, List<Page> into)
+        {
+            if (page == null)
+                return;
+            into.Add(page);
+            if (hooked.Add(page))
+            {
+                page.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(MasterDetailPage.Detail) || e.PropertyName == nameof(MasterDetailPage.IsPresented))
+                        Render();
+                };
+                if (page is NavigationPage navigation)
+                {
+                    navigation.Pushed += (s, e) => Render();
+                    navigation.Popped += (s, e) => Render();
+                    navigation.PoppedToRoot += (s, e) => Render();
+                }
+            }
+            if (page is MasterDetailPage masterDetail)
+            {
+                if (masterDetail.IsPresented)
+                    Collect(masterDetail.Master, into);
+                Collect(masterDetail.Detail, into);
+            }
+            else if (page is NavigationPage navigationPage)
+            {
+                Collect(navigationPage.CurrentPage, into);
+            }
+        }
+
+        static string Identifier()
+        {
+            var id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
+            return string.IsNullOrEmpty(id) ? Environment.MachineName : id;
+        }
+
+        // The UI thread: one queue of work, with a SynchronizationContext so that continuations come back to it.
+        class MainThread : SynchronizationContext
+        {
+            readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+            public readonly Thread Thread;
+
+            public MainThread()
+            {
+                Thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (var work in queue.GetConsumingEnumerable())
+                    {
+                        try { work(); }
+                        catch (Exception ex) { Console.WriteLine("[exception] " + ex); }
+                    }
+                }) { IsBackground = true, Name = "main" };
+                Thread.Start();
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                queue.Add(() => callback(state));
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                Invoke(() => callback(state));
+            }
+        }
+
+        class PlatformServices : IPlatformServices
+        {
+            static readonly HashSet<Timer> timers = new HashSet<Timer>();
+
+            public bool IsInvokeRequired => Thread.CurrentThread != main.Thread;
+            public string RuntimePlatform => Device.Android;
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+            public void BeginInvokeOnMainThread(Action action) => main.Post(_ => action(), null);
+            public Ticker CreateTicker() => new PhoneTicker();
+            public System.Reflection.Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+            public string GetHash(string input) => GetMD5Hash(input);
+            public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+            public Color GetNamedColor(string name) => Color.Default;
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
+            public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
+            public void OpenUriAction(Uri uri) => Console.WriteLine("[uri] " + uri);
+            public void QuitApplication() => Console.WriteLine("[quit]");
+
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+            {
+                switch (size)
+                {
+                    case NamedSize.Micro: return 10;
+                    case NamedSize.Small: case NamedSize.Caption: return 12;
+                    case NamedSize.Medium: case NamedSize.Body: case NamedSize.Subtitle: return 16;
+                    case NamedSize.Large: return 20;
+                    case NamedSize.Title: return 24;
+                    default: return 14;
+                }
+            }
+
+            // Device.StartTimer: the callback runs on the main thread every interval until it returns false.
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ => main.Post(__ =>
+                {
+                    if (callback())
+                        timer.Change(interval, Timeout.InfiniteTimeSpan);
+                    else
+                        lock (timers) timers.Remove(timer);
+                }, null));
+                lock (timers) timers.Add(timer);
+                timer.Change(interval, Timeout.InfiniteTimeSpan);
+            }
+        }
+
+        // Drives animations at 60 frames a second on the main thread.
+        class PhoneTicker : Ticker
+        {
+            Timer timer;
+
+            protected override void EnableTimer()
+            {
+                timer = new Timer(_ => main.Post(__ => SendSignals(), null), null, 0, 16);
+            }
+
+            protected override void DisableTimer()
+            {
+                timer?.Dispose();
+                timer = null;
+            }
+        }
+
+        class ScreenInfo : DeviceInfo
+        {
+            public override Size PixelScreenSize => new Size(1080, 1920);
+            public override Size ScaledScreenSize => new Size(360, 640);
+            public override double ScalingFactor => 3;
+        }
+
+        class SystemResources : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        class UserInterface : IUserInterface
+        {
+            public Color StatusBarColor { get; private set; }
+            public bool StatusBarVisible { get; private set; } = true;
+
+            public void SetStatusBarVisibility(bool visibility) => StatusBarVisible = visibility;
+            public void SetStatusBar(Color color, bool darkStatusBarTint) => StatusBarColor = color;
+        }
+
+        class PhoneDevice : IDevice
+        {
+            public string GetIdentifier() => Identifier();
+        }
+
+        // The app's own storage (image cache) in a folder of the temp directory.
+        class AppStorage : IIsolatedStorageFile
+        {
+            static readonly string root = Path.Combine(Path.GetTempPath(), "belvaLio-phone");
+
+            static string Full(string path) => Path.Combine(root, path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+
+        // The screen: every line printed goes to the console and is kept for the tests.
+        class Screen : TextWriter
+        {
+            readonly TextWriter console;
+            readonly StringBuilder line = new StringBuilder();
+
+            public Screen(TextWriter console) { this.console = console; }
+
+            public override Encoding Encoding => console.Encoding;
+
+            public override void Write(char value)
+            {
+                if (value == '\r')
+                    return;
+                if (value != '\n')
+                {
+                    line.Append(value);
+                    return;
+                }
+                lock (lines) lines.Add(line.ToString());
+                console.WriteLine(line.ToString());
+                console.Flush();
+                line.Clear();
+            }
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for the SegmentedControl.FormsPlugin package (not served here): a segmented switch that keeps and reports its chosen segment.
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace SegmentedControl.FormsPlugin.Abstractions
+{
+    public class SegmentedControlOption
+    {
+        public string Text { get; set; }
+    }
+
+    public class ValueChangedEventArgs : EventArgs
+    {
+        public ValueChangedEventArgs(int oldValue, int newValue) { OldValue = oldValue; NewValue = newValue; }
+        public int OldValue { get; }
+        public int NewValue { get; }
+    }
+
+    public class SegmentedControl : View
+    {
+        private int selectedSegment;
+
+        public IList<SegmentedControlOption> Children { get; set; } = new List<SegmentedControlOption>();
+        public Color TintColor { get; set; } = Color.Default;
+        public Color SelectedTextColor { get; set; } = Color.Default;
+        public Color DisabledColor { get; set; } = Color.Default;
+
+        public event EventHandler<ValueChangedEventArgs> ValueChanged;
+
+        // Choosing a segment (as a tap would) raises ValueChanged with its index.
+        public int SelectedSegment
+        {
+            get => selectedSegment;
+            set
+            {
+                if (value < 0 || value >= Children.Count)
+                    throw new ArgumentOutOfRangeException(nameof(value), value, "There is no segment with this index.");
+                if (value == selectedSegment)
+                    return;
+                var old = selectedSegment;
+                selectedSegment = value;
+                ValueChanged?.Invoke(this, new ValueChangedEventArgs(old, value));
+            }
+        }
+    }
+}
