@@ -153,8 +153,9 @@ namespace Phone
                         page.IsPlatformEnabled = true;
                         if (page is ContentPage)
                             Console.WriteLine("[page] " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title));
-                        page.SendAppearing();
                     }
+                    foreach (var page in shown)
+                        page.SendAppearing();
                 } while (dirty);
             }
             finally

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Collections.Generic;
+using belvaLio.Manager;
+using Microsoft.AspNetCore.Builder;
+using Plugin.Connectivity;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using PhoneHead = Phone.Phone;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace belvaLio.Tests
+{
+    // One phone and one web service for the whole run: each test starts a fresh service and a fresh App
+    // on a phone with an empty store and its network on.
+    static class Harness
+    {
+        public const string Url = "http://127.0.0.1:443/fleet/api/";
+        static WebApplication api;
+
+        static Harness()
+        {
+            Environment.SetEnvironmentVariable("PHONE_PREFERENCES", Path.Combine(Path.GetTempPath(), "belvaLio-tests", "preferences.json"));
+        }
+
+        public static App Start(string phone = null)
+        {
+            api?.StopAsync().Wait();
+            api = FleetApi.FleetApiHost.Start("http://127.0.0.1:443");
+            Network(true);
+            Preferences.Clear();
+            if (phone != null)
+                StoreSession(phone);
+            return Restart();
+        }
+
+        // A new start of the app on the same phone, with what it stored.
+        public static App Restart()
+        {
+            PhoneHead.ClearLines();
+            return PhoneHead.Start(Url);
+        }
+
+        // What a login stores: the service's reply as the session, and the phone number.
+        static void StoreSession(string phone)
+        {
+            var reply = new HttpClient().PostAsync(Url + "index.php?admin/passenger_login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "phone", phone }, { "uuid", "test" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            SessionManager.setSessionDetail(reply);
+            SessionManager.setEmail(phone);
+        }
+
+        public static void Network(bool on)
+        {
+            ((Plugin.Connectivity.ConnectivityImplementation)CrossConnectivity.Current).SetConnected(on);
+        }
+
+        public static T On<T>(Func<T> function) => PhoneHead.Invoke(function);
+        public static void On(Action action) => PhoneHead.Invoke(action);
+        public static void WaitFor(Func<bool> condition) => PhoneHead.WaitFor(condition);
+        public static void WaitForLine(string text) => PhoneHead.WaitForLine(text);
+        public static bool Shown(string text) => PhoneHead.Lines.Any(l => l.Contains(text));
+
+        public static Page Detail(App app) => On(() => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage);
+
+        public static void Tap(View view) => On(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+    }
+}
