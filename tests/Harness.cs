@@ -38,9 +38,12 @@ namespace belvaLio.Tests
             return Restart();
         }
 
-        // A new start of the app on the same phone, with what it stored.
+        // A new start of the app on the same phone, with what it stored; the app's statics start anew as
+        // in a new process.
         public static App Restart()
         {
+            App.UserDetails = null;
+            App.DeviceToken = string.Empty;
             PhoneHead.ClearLines();
             return PhoneHead.Start(Url);
         }
