@@ -13,7 +13,7 @@ namespace belvaLio.Tests
 {
     public class DeviceTests
     {
-        static System.Drawing.Color? LastToastColor() => ((UserDialogsImplementation)UserDialogs.Instance).Showing.Last().BackgroundColor;
+        static int? ToastColor(string text) => ((UserDialogsImplementation)UserDialogs.Instance).Showing.Last(t => t.Message.Contains(text)).BackgroundColor?.ToArgb();
 
         [Fact]
         public void Network_off_shows_the_offline_toast_and_on_again_the_connected_one()
@@ -23,11 +23,11 @@ namespace belvaLio.Tests
             On(() => Network(false));
             WaitForLine("[toast] No Internet, App is working in offline mode.");
             Assert.False(On(() => app.MainPage.IsBusy));
-            Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0).ToArgb(), LastToastColor()?.ToArgb());
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0).ToArgb(), ToastColor("No Internet"));
 
             On(() => Network(true));
             WaitForLine("[toast] Internet Connected.");
-            Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), LastToastColor()?.ToArgb());
+            Assert.Equal(System.Drawing.Color.FromArgb(0, 128, 0).ToArgb(), ToastColor("Internet Connected."));
         }
 
         [Fact]

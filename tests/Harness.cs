@@ -32,6 +32,7 @@ namespace belvaLio.Tests
             api?.StopAsync().Wait();
             api = FleetApi.FleetApiHost.Start("http://127.0.0.1:443");
             Network(true);
+            Plugin.Permissions.CrossPermissions.Current = new Plugin.Permissions.PermissionsImplementation();
             Preferences.Clear();
             if (phone != null)
                 StoreSession(phone);
@@ -51,10 +52,7 @@ namespace belvaLio.Tests
         // What a login stores: the service's reply as the session, and the phone number.
         static void StoreSession(string phone)
         {
-            var reply = new HttpClient().PostAsync(Url + "index.php?admin/passenger_login", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                { "phone", phone }, { "uuid", "test" }
-            })).Result.Content.ReadAsStringAsync().Result;
+            var reply = Post("passenger_login", new Dictionary<string, string> { { "phone", phone }, { "uuid", "test" } });
             SessionManager.setSessionDetail(reply);
             SessionManager.setEmail(phone);
         }
@@ -71,6 +69,12 @@ namespace belvaLio.Tests
         public static bool Shown(string text) => PhoneHead.Lines.Any(l => l.Contains(text));
 
         public static Page Detail(App app) => On(() => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage);
+
+        // A fetch the test makes itself, as another phone of the same passenger would.
+        public static string Post(string endpoint, Dictionary<string, string> fields)
+        {
+            return new HttpClient().PostAsync(Url + "index.php?admin/" + endpoint, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+        }
 
         public static void Tap(View view) => On(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
     }

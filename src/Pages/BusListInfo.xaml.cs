@@ -287,9 +287,8 @@ namespace belvaLio.Pages
                             }
                             else
                             {
-                                // There is no cached copy yet, so the data is shown. This path
-                                // leaves the cache empty, so the next fetch also takes this
-                                // branch.
+                                // There is no cached copy yet, so the data is shown and cached.
+                                PersistentStorage.Save("BusList", pList);
                                 SetData(dataobj.list, load);
                             }
                             UserDialogs.Instance.HideLoading();
@@ -538,9 +537,9 @@ namespace belvaLio.Pages
                     item.btitle = "☆";
                     item.Changebtitle = "☆";
                 }
-                // login_status "0" gets the childin icon and any other value gets the offline
-                // icon. bus_type "v" picks the van artwork.
-                if (item.login_status.Equals("0"))
+                // login_status "1" (online) gets the childin icon and any other value gets the
+                // offline icon. bus_type "v" picks the van artwork.
+                if (item.login_status.Equals("1"))
                 {
                     if (item.bus_type.Equals("v"))
                     {
