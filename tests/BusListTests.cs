@@ -14,15 +14,15 @@ namespace belvaLio.Tests
 {
     public class BusListTests
     {
-        static BusListInfo Open(App app) => (BusListInfo)Detail(app);
-        static SfListView List(Page page) => On(() => page.FindByName<SfListView>("listView"));
-        static List<BusList> Shown(SfListView list) => On(() => list.ItemsSource?.Cast<BusList>().ToList() ?? new List<BusList>());
+        internal static BusListInfo Open(App app) => (BusListInfo)Detail(app);
+        internal static SfListView List(Page page) => On(() => page.FindByName<SfListView>("listView"));
+        internal static List<BusList> Shown(SfListView list) => On(() => list.ItemsSource?.Cast<BusList>().ToList() ?? new List<BusList>());
         static List<View> Views(SfListView list) => On(() => ((StackLayout)list.Content).Children.ToList());
-        static View ViewOf(SfListView list, string busId) => Views(list).First(v => ((BusList)v.BindingContext).bus_id == busId);
+        internal static View ViewOf(SfListView list, string busId) => Views(list).First(v => ((BusList)v.BindingContext).bus_id == busId);
         static T Find<T>(View view) where T : View => On(() => ((Grid)((ContentView)view).Content).Children.OfType<T>().First());
 
         // The placeholder art carries its name in its PNG text chunk.
-        static bool Is(ImageSource icon, string name)
+        internal static bool Is(ImageSource icon, string name)
         {
             var bytes = new MemoryStream();
             ((StreamImageSource)icon).Stream(CancellationToken.None).Result.CopyTo(bytes);

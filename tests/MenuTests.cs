@@ -19,7 +19,7 @@ namespace belvaLio.Tests
 {
     public class MenuTests
     {
-        static void Choose(App app, int id)
+        internal static void Choose(App app, int id)
         {
             On(() =>
             {
