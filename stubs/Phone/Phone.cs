@@ -35,9 +35,60 @@ namespace Phone
         public static void Main(string[] args)
         {
             Start(args.Length > 0 ? args[0] : DefaultUrl);
-            while (Console.ReadLine() != null)
+            string line;
+            while ((line = Console.ReadLine()) != null)
             {
+                try { Invoke(() => Touch(line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries))); }
+                catch (Exception ex) { Console.WriteLine("[phone] " + ex.Message); }
             }
+        }
+
+        // What the user does on the screen, one line of standard input each: "tap <name> [n]" (the n-th view
+        // of that x:Name), "type <name> <text>", "enter <name>", "pick <list name> <n>", "menu", "back".
+        static void Touch(string[] words)
+        {
+            if (words.Length == 0)
+                return;
+            var view = words.Length > 1 ? Named(words[1], words[0] == "tap" && words.Length > 2 ? int.Parse(words[2]) : 0) : null;
+            switch (words[0])
+            {
+                case "tap" when view is Button button: button.SendClicked(); break;
+                case "tap" when view is ImageButton image: ((IButtonController)image).SendClicked(); break;
+                case "tap" when view is MenuItem item: ((IMenuItemController)item).Activate(); break;
+                case "tap" when view is View tapped: tapped.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tapped); break;
+                case "type" when view is DatePicker date: date.Date = DateTime.Parse(words[2]); break;
+                case "type": view.GetType().GetProperty("Text").SetValue(view, words.Length > 2 ? words[2] : ""); break;
+                case "enter": ((Entry)view).SendCompleted(); break;
+                case "pick" when view is ListView list: list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(int.Parse(words[2])); break;
+                case "pick" when view is ScrollView items:
+                    var row = ((Layout<View>)items.Content).Children[int.Parse(words[2])];
+                    row.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(row);
+                    break;
+                case "menu": var menu = (MasterDetailPage)Application.Current.MainPage; menu.IsPresented = !menu.IsPresented; break;
+                case "back": ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.PopAsync(); break;
+                default: Console.WriteLine("[phone] can't " + string.Join(" ", words)); break;
+            }
+        }
+
+        // The n-th element of that x:Name on the popups and the shown pages, the menu before the detail.
+        static Element Named(string name, int n)
+        {
+            var found = new List<Element>();
+            void Walk(Element element)
+            {
+                if (element.StyleId == name)
+                    found.Add(element);
+                if (element is Page page)
+                    found.AddRange(page.ToolbarItems.Where(t => t.StyleId == name));
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    if (!(child is Page))
+                        Walk(child);
+            }
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Reverse())
+                Walk(popup);
+            foreach (var page in visible.OfType<ContentPage>())
+                Walk(page);
+            return found.ElementAtOrDefault(n) ?? throw new ArgumentException("no " + name + " on the screen");
         }
 
         // Points the app at the web service, creates App as the platform head does and starts it.
@@ -151,7 +202,7 @@ namespace Phone
                     foreach (var page in shown)
                     {
                         page.IsPlatformEnabled = true;
-                        if (page is ContentPage)
+                        if (!(page is NavigationPage))
                             Console.WriteLine("[page] " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title));
                     }
                     foreach (var page in shown)
