@@ -39,10 +39,15 @@ namespace belvaLio.Tests
                 Assert.Equal(5, map.Circles.Count);
                 Assert.Same(bus, map.SelectedPin);
             });
-            var from = bus.Position;
-            WaitFor(() => bus.Position != from);
-            var heading = (float)Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(from.Latitude, from.Longitude, bus.Position.Latitude, bus.Position.Longitude);
-            Assert.Equal(heading, On(() => bus.Rotation));
+            var from = On(() => bus.Position);
+            var to = from;
+            var rotation = 0f;
+            WaitFor(() =>
+            {
+                (to, rotation) = (bus.Position, bus.Rotation);
+                return to != from;
+            });
+            Assert.Equal((float)Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(from.Latitude, from.Longitude, to.Latitude, to.Longitude), rotation);
 
             On(() => Detail(app).Navigation.PopAsync());
             WaitFor(() => Detail(app) is BusListInfo);
