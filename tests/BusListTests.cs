@@ -30,7 +30,7 @@ namespace belvaLio.Tests
         }
 
         [Fact]
-        public void The_list_shows_ten_buses_then_three_more_a_load_with_stars_and_icons()
+        public void The_list_shows_ten_buses_with_stars_and_icons_three_more_a_load_and_the_first_ten_on_a_rebuild()
         {
             var app = Start("+60123456789");
             WaitForLine("[loading] Getting Bus Info ...");
@@ -48,6 +48,10 @@ namespace belvaLio.Tests
             On(() => list.LoadMoreCommand.Execute(null));
             WaitFor(() => Shown(list).Count == 13 && !list.IsBusy);
             Assert.False(On(() => list.LoadMoreCommand.CanExecute(null)));
+
+            On(() => Network(false));
+            WaitFor(() => Shown(list).Count != 13);
+            Assert.Equal(new[] { "B-01", "B-02", "B-03", "B-04", "B-05", "B-06", "B-07", "B-08", "V-01", "V-02" }, Shown(list).Select(b => b.bus_number));
         }
 
         [Fact]

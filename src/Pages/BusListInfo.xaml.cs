@@ -153,8 +153,8 @@ namespace belvaLio.Pages
             }
         }
         /// <summary>
-        /// Rebuilds the visible page from busLists. The first call shows at most the first 'count'
-        /// items, and further items are added by the SfListView load-more command.
+        /// Rebuilds the visible page from busLists. Each call shows at most the first 10 items, and
+        /// further items are added by the SfListView load-more command.
         /// </summary>
         void LoadData(bool load)
         {
@@ -167,12 +167,11 @@ namespace belvaLio.Pages
             //Adding item to list for ItemSource
             if (busLists.Count > 10)
             {
-                AddProducts(index, count);
+                AddProducts(0, 10);
             }
             else
             {
-                // With 10 or fewer items, every item is added at once. count is set to 0 here and
-                // only takes a new value in LoadMoreItems.
+                // With 10 or fewer items, every item is added at once.
                 count = 0;
                 AddProducts(0,busLists.Count);
             }
