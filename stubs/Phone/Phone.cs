@@ -13,9 +13,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using belvaLio;
 using belvaLio.Common;
+using belvaLio.Models;
 using belvaLio.Services;
+using Plugin.Connectivity;
 using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Internals;
+using Segments = SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
 
 namespace Phone
 {
@@ -44,12 +48,14 @@ namespace Phone
         }
 
         // What the user does on the screen, one line of standard input each: "tap <name> [n]" (the n-th view
-        // of that x:Name), "type <name> <text>", "enter <name>", "pick <list name> <n>", "menu", "back".
+        // of that x:Name, else of that type), "type <name> <text>", "enter <name>", "pick <list or segments> <n>",
+        // "scroll <list>" (to its end), "drag <map>", "pin <map> <label>", "menu", "back"; and what reaches the
+        // phone: "network on|off", "push <title> <message>".
         static void Touch(string[] words)
         {
             if (words.Length == 0)
                 return;
-            var view = words.Length > 1 ? Named(words[1], words[0] == "tap" && words.Length > 2 ? int.Parse(words[2]) : 0) : null;
+            var view = words.Length > 1 && words[0] != "network" && words[0] != "push" ? Named(words[1], words[0] == "tap" && words.Length > 2 ? int.Parse(words[2]) : 0) : null;
             switch (words[0])
             {
                 case "tap" when view is Button button: button.SendClicked(); break;
@@ -64,20 +70,30 @@ namespace Phone
                     var row = ((Layout<View>)items.Content).Children[int.Parse(words[2])];
                     row.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(row);
                     break;
+                case "pick" when view is Segments segments: segments.SelectedSegment = int.Parse(words[2]); break;
+                case "scroll" when view is ScrollView scroll: ((IScrollViewController)scroll).SetScrolledPosition(0, scroll.ContentSize.Height - scroll.Height); break;
+                case "drag" when view is Map map: map.SendCameraMoveStarted(true); break;
+                case "pin" when view is Map pins: pins.SendPinClicked(pins.Pins.First(p => p.Label == words[2])); break;
+                case "network": ((ConnectivityImplementation)CrossConnectivity.Current).SetConnected(words[1] == "on"); break;
+                case "push": MessagingCenter.Send(new Notification { Title = words[1], Message = words.ElementAtOrDefault(2) }, "NotificationData"); break;
                 case "menu": var menu = (MasterDetailPage)Application.Current.MainPage; menu.IsPresented = !menu.IsPresented; break;
                 case "back": ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.PopAsync(); break;
                 default: Console.WriteLine("[phone] can't " + string.Join(" ", words)); break;
             }
         }
 
-        // The n-th element of that x:Name on the popups and the shown pages, the menu before the detail.
+        // The n-th element of that x:Name (else of that type) on the popups and the shown pages, the menu before
+        // the detail.
         static Element Named(string name, int n)
         {
             var found = new List<Element>();
+            var typed = new List<Element>();
             void Walk(Element element)
             {
                 if (element.StyleId == name)
                     found.Add(element);
+                if (element.GetType().Name == name)
+                    typed.Add(element);
                 if (element is Page page)
                     found.AddRange(page.ToolbarItems.Where(t => t.StyleId == name));
                 foreach (var child in ((IElementController)element).LogicalChildren)
@@ -88,7 +104,7 @@ namespace Phone
                 Walk(popup);
             foreach (var page in visible.OfType<ContentPage>())
                 Walk(page);
-            return found.ElementAtOrDefault(n) ?? throw new ArgumentException("no " + name + " on the screen");
+            return (found.Count > 0 ? found : typed).ElementAtOrDefault(n) ?? throw new ArgumentException("no " + name + " on the screen");
         }
 
         // Points the app at the web service, creates App as the platform head does and starts it.
