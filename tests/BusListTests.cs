@@ -21,11 +21,11 @@ namespace belvaLio.Tests
         internal static View ViewOf(SfListView list, string busId) => Views(list).First(v => ((BusList)v.BindingContext).bus_id == busId);
         static T Find<T>(View view) where T : View => On(() => ((Grid)((ContentView)view).Content).Children.OfType<T>().First());
 
-        // The placeholder art carries its name in its PNG text chunk.
+        // The placeholder art (and a unit's logo from the web service) carries its name in its PNG text chunk.
         internal static bool Is(ImageSource icon, string name)
         {
             var bytes = new MemoryStream();
-            ((StreamImageSource)icon).Stream(CancellationToken.None).Result.CopyTo(bytes);
+            (icon is UriImageSource uri ? uri.GetStreamAsync(CancellationToken.None) : ((StreamImageSource)icon).Stream(CancellationToken.None)).Result.CopyTo(bytes);
             return Encoding.ASCII.GetString(bytes.ToArray()).Contains("Title\0" + name);
         }
 
@@ -63,7 +63,7 @@ namespace belvaLio.Tests
 
             app = Start("+60123456789");
             On(() => App.UserDetails.unit.unit_id = "9");
-            On(() => ((MasterDetailPage)app.MainPage).Detail = new NavigationPage(new BusListInfo()));
+            On(() => ((FlyoutPage)app.MainPage).Detail = new NavigationPage(new BusListInfo()));
             WaitForLine("[alert] failed: Unit not found.");
         }
 

@@ -23,7 +23,7 @@ namespace belvaLio.Tests
         {
             On(() =>
             {
-                ((MasterDetailPage)app.MainPage).IsPresented = true;
+                ((FlyoutPage)app.MainPage).IsPresented = true;
                 MainMenuMasterPage.ListView.SelectedItem = MainMenuMasterPage.MenuItems.First(i => i.Id == id);
             });
         }
@@ -58,7 +58,7 @@ namespace belvaLio.Tests
                 var page = Detail(app);
                 Assert.IsType(item.Type, page);
                 Assert.Equal(item.Title, page.Title);
-                Assert.False(On(() => ((MasterDetailPage)app.MainPage).IsPresented));
+                Assert.False(On(() => ((FlyoutPage)app.MainPage).IsPresented));
                 Assert.Null(On(() => MainMenuMasterPage.ListView.SelectedItem));
                 WaitForLine("[page] " + item.Title);
             }
@@ -79,6 +79,7 @@ namespace belvaLio.Tests
             });
             Assert.Equal(Convert.ToBase64String(Encoding.ASCII.GetBytes("EMP1001")), Decode(card, "qrcode"));
             Assert.Equal("EMP1001", Decode(card, "barcode"));
+            Assert.True(BusListTests.Is(On(() => card.FindByName<Image>("school").Source), "unit1_logo"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
-// Stand-in for the operator's web service: the passenger app's fleet API (login, bus list, favourites, live track, stops, attendance track).
+// Stand-in for the operator's web service: the passenger app's fleet API (login, bus list, favourites, live track, stops, attendance track)
+// and the units' logos.
 using System.Diagnostics;
 using System.Globalization;
 using System.Text.Json;
@@ -23,11 +24,7 @@ public static class FleetApiHost
 
     public static WebApplication Start(string url)
     {
-        var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
-        {
-            ContentRootPath = AppContext.BaseDirectory,
-            Args = new[] { "--hostBuilder:reloadConfigOnChange=false" },
-        });
+        var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         var app = builder.Build();
         app.Urls.Clear();
@@ -39,8 +36,8 @@ public static class FleetApiHost
 
         app.MapPost("/fleet/api/index.php", async (HttpContext ctx) =>
         {
-            var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : FormCollection.Empty;
-            string F(string key) => form[key].ToString().Trim();
+            var form = await ctx.Request.ReadFormAsync();
+            string F(string key) => form[key].ToString();
             var endpoint = Uri.UnescapeDataString(ctx.Request.QueryString.Value ?? "").TrimStart('?').Split('&')[0];
             return endpoint switch
             {
@@ -54,6 +51,10 @@ public static class FleetApiHost
                 _ => Reply("failed", "Unknown endpoint."),
             };
         });
+        // A unit's logo (ServiceConstants.userphotoURL + logo): a blank placeholder image per unit.
+        app.MapGet("/fleet/uploads/business_unit_image/{logo}", (string logo) => data.units.Any(u => u.logo == logo)
+            ? Results.File(Path.Combine(AppContext.BaseDirectory, "uploads", "business_unit_image", logo), "image/png")
+            : Results.NotFound());
         app.StartAsync().GetAwaiter().GetResult();
         return app;
     }

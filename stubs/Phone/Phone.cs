@@ -76,8 +76,8 @@ namespace Phone
                 case "pin" when view is Map pins: pins.SendPinClicked(pins.Pins.First(p => p.Label == words[2])); break;
                 case "network": ((ConnectivityImplementation)CrossConnectivity.Current).SetConnected(words[1] == "on"); break;
                 case "push": MessagingCenter.Send(new Notification { Title = words[1], Message = words.ElementAtOrDefault(2) }, "NotificationData"); break;
-                case "menu": var menu = (MasterDetailPage)Application.Current.MainPage; menu.IsPresented = !menu.IsPresented; break;
-                case "back": ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.PopAsync(); break;
+                case "menu": var menu = (FlyoutPage)Application.Current.MainPage; menu.IsPresented = !menu.IsPresented; break;
+                case "back": ((FlyoutPage)Application.Current.MainPage).Detail.Navigation.PopAsync(); break;
                 default: Console.WriteLine("[phone] can't " + string.Join(" ", words)); break;
             }
         }
@@ -114,6 +114,7 @@ namespace Phone
                 Setup();
             ServiceConstants.mainURL = url + "index.php?admin";
             ServiceConstants.RemoteHost = new Uri(url).Host;
+            ServiceConstants.userphotoURL = new Uri(new Uri(url), "../uploads/business_unit_image/").ToString();
             var app = Invoke(() =>
             {
                 var created = new App();
@@ -240,7 +241,7 @@ namespace Phone
             {
                 page.PropertyChanged += (s, e) =>
                 {
-                    if (e.PropertyName == nameof(MasterDetailPage.Detail) || e.PropertyName == nameof(MasterDetailPage.IsPresented))
+                    if (e.PropertyName == nameof(FlyoutPage.Detail) || e.PropertyName == nameof(FlyoutPage.IsPresented))
                         Render();
                 };
                 if (page is NavigationPage navigation)
@@ -250,10 +251,10 @@ namespace Phone
                     navigation.PoppedToRoot += (s, e) => Render();
                 }
             }
-            if (page is MasterDetailPage masterDetail)
+            if (page is FlyoutPage masterDetail)
             {
                 if (masterDetail.IsPresented)
-                    Collect(masterDetail.Master, into);
+                    Collect(masterDetail.Flyout, into);
                 Collect(masterDetail.Detail, into);
             }
             else if (page is NavigationPage navigationPage)
@@ -379,11 +380,8 @@ namespace Phone
 
         class UserInterface : IUserInterface
         {
-            public Color StatusBarColor { get; private set; }
-            public bool StatusBarVisible { get; private set; } = true;
-
-            public void SetStatusBarVisibility(bool visibility) => StatusBarVisible = visibility;
-            public void SetStatusBar(Color color, bool darkStatusBarTint) => StatusBarColor = color;
+            public void SetStatusBarVisibility(bool visibility) { }
+            public void SetStatusBar(Color color, bool darkStatusBarTint) { }
         }
 
         class PhoneDevice : IDevice
