@@ -6,20 +6,20 @@ using System.Threading.Tasks;
 
 namespace Acr.UserDialogs
 {
-    public enum MaskType { Black, Clear, Gradient, None }
+    public enum MaskType { Black }
 
-    public enum ToastPosition { Top, Bottom }
+    public enum ToastPosition { Top }
 
     public interface IUserDialogs
     {
-        void ShowLoading(string title = null, MaskType? maskType = null);
+        void ShowLoading(string title, MaskType? maskType);
         void HideLoading();
         IDisposable Toast(ToastConfig config);
     }
 
     public static class UserDialogs
     {
-        public static IUserDialogs Instance { get; set; } = new UserDialogsImplementation();
+        public static IUserDialogs Instance { get; } = new UserDialogsImplementation();
     }
 
     public class ToastConfig
@@ -31,7 +31,6 @@ namespace Acr.UserDialogs
 
         public string Message { get; }
         public Color? BackgroundColor { get; private set; }
-        public ToastPosition Position { get; private set; } = ToastPosition.Bottom;
         public TimeSpan Duration { get; private set; } = TimeSpan.FromMilliseconds(2500);
 
         public ToastConfig SetBackgroundColor(Color color)
@@ -42,7 +41,6 @@ namespace Acr.UserDialogs
 
         public ToastConfig SetPosition(ToastPosition position)
         {
-            Position = position;
             return this;
         }
 
@@ -58,20 +56,19 @@ namespace Acr.UserDialogs
     {
         readonly object gate = new object();
         readonly List<Shown> showing = new List<Shown>();
-
-        public string Loading { get; private set; }
+        string loading;
 
         public IReadOnlyList<ToastConfig> Showing
         {
             get { lock (gate) { return showing.ConvertAll(s => s.Config); } }
         }
 
-        public void ShowLoading(string title = null, MaskType? maskType = null)
+        public void ShowLoading(string title, MaskType? maskType)
         {
             lock (gate)
             {
-                Loading = title ?? "";
-                Console.WriteLine("[loading] " + Loading.Trim());
+                loading = title;
+                Console.WriteLine("[loading] " + loading.Trim());
             }
         }
 
@@ -79,9 +76,9 @@ namespace Acr.UserDialogs
         {
             lock (gate)
             {
-                if (Loading == null)
+                if (loading == null)
                     return;
-                Loading = null;
+                loading = null;
                 Console.WriteLine("[loading] hidden");
             }
         }

@@ -1,23 +1,17 @@
 // Stand-in for the Xam.Plugin.Connectivity package (not served here): the phone's network, switched on/off, with real TCP reachability checks.
 using System;
-using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
 {
-    public enum ConnectionType { Cellular, WiFi, Desktop, Wimax, Other, Bluetooth }
-
     public class ConnectivityChangedEventArgs : EventArgs
     {
-        public bool IsConnected { get; set; }
     }
 
     public class ConnectivityTypeChangedEventArgs : EventArgs
     {
-        public bool IsConnected { get; set; }
-        public IEnumerable<ConnectionType> ConnectionTypes { get; set; }
     }
 
     public delegate void ConnectivityChangedEventHandler(object sender, ConnectivityChangedEventArgs e);
@@ -27,7 +21,7 @@ namespace Plugin.Connectivity.Abstractions
     public interface IConnectivity
     {
         bool IsConnected { get; }
-        Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000);
+        Task<bool> IsRemoteReachable(string host, int port, int msTimeout);
         event ConnectivityChangedEventHandler ConnectivityChanged;
         event ConnectivityTypeChangedEventHandler ConnectivityTypeChanged;
     }
@@ -37,7 +31,7 @@ namespace Plugin.Connectivity
 {
     public static class CrossConnectivity
     {
-        public static IConnectivity Current { get; set; } = new ConnectivityImplementation();
+        public static IConnectivity Current { get; } = new ConnectivityImplementation();
     }
 
     // The network starts on; SetConnected switches it and raises both events on the caller's thread.
@@ -55,12 +49,11 @@ namespace Plugin.Connectivity
             if (connected == value)
                 return;
             connected = value;
-            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = value });
-            var types = value ? new[] { ConnectionType.WiFi } : new ConnectionType[0];
-            ConnectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs { IsConnected = value, ConnectionTypes = types });
+            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs());
+            ConnectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs());
         }
 
-        public async Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
+        public async Task<bool> IsRemoteReachable(string host, int port, int msTimeout)
         {
             if (!connected)
                 return false;

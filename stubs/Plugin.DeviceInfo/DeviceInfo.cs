@@ -15,7 +15,7 @@ namespace Plugin.DeviceInfo
 {
     public static class CrossDeviceInfo
     {
-        public static IDeviceInfo Current { get; set; } = new DeviceInfoImplementation();
+        public static IDeviceInfo Current { get; } = new DeviceInfoImplementation();
     }
 
     // The app is the assembly of the running Application (else the entry program), as Major.Minor.Build.

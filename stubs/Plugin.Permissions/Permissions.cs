@@ -6,9 +6,9 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Calendar, Camera, Contacts, Location, Microphone, Phone, Photos, Storage }
+    public enum Permission { Location }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Unknown, Granted }
 
     public interface IPermissions
     {

@@ -27,7 +27,7 @@ namespace Rg.Plugins.Popup.Services
 {
     public static class PopupNavigation
     {
-        public static IPopupNavigation Instance { get; set; } = new PopupNavigationImplementation();
+        public static IPopupNavigation Instance { get; } = new PopupNavigationImplementation();
     }
 
     // Works on the caller's thread: pushing shows the page at once, popping hides the top one.
@@ -39,8 +39,6 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PushAsync(PopupPage page, bool animate = true)
         {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
             stack.Add(page);
             page.Parent = Application.Current;
             page.IsPlatformEnabled = true;
@@ -51,8 +49,6 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PopAsync(bool animate = true)
         {
-            if (stack.Count == 0)
-                throw new InvalidOperationException("No popup page to pop.");
             var page = stack[stack.Count - 1];
             stack.RemoveAt(stack.Count - 1);
             page.SendDisappearing();

@@ -12,8 +12,7 @@ namespace SegmentedControl.FormsPlugin.Abstractions
 
     public class ValueChangedEventArgs : EventArgs
     {
-        public ValueChangedEventArgs(int oldValue, int newValue) { OldValue = oldValue; NewValue = newValue; }
-        public int OldValue { get; }
+        public ValueChangedEventArgs(int newValue) { NewValue = newValue; }
         public int NewValue { get; }
     }
 
@@ -34,13 +33,10 @@ namespace SegmentedControl.FormsPlugin.Abstractions
             get => selectedSegment;
             set
             {
-                if (value < 0 || value >= Children.Count)
-                    throw new ArgumentOutOfRangeException(nameof(value), value, "There is no segment with this index.");
                 if (value == selectedSegment)
                     return;
-                var old = selectedSegment;
                 selectedSegment = value;
-                ValueChanged?.Invoke(this, new ValueChangedEventArgs(old, value));
+                ValueChanged?.Invoke(this, new ValueChangedEventArgs(value));
             }
         }
     }

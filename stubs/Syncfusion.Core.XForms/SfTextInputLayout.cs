@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Syncfusion.XForms.TextInputLayout
 {
-    public enum ContainerType { Filled, Outlined, None }
+    public enum ContainerType { Filled }
 
     [ContentProperty("InputView")]
     public class SfTextInputLayout : ContentView

@@ -8,9 +8,9 @@ using Xamarin.Forms;
 namespace Syncfusion.ListView.XForms
 {
     public enum LoadMoreOption { None, AutoOnScroll }
-    public enum AutoFitMode { None, Height }
+    public enum AutoFitMode { Height }
     public enum TouchGesture { Tap }
-    public enum SelectionMode { Single, Multiple }
+    public enum SelectionMode { Multiple }
 
     public class ItemTappedEventArgs : EventArgs
     {

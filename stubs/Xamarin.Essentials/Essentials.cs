@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -12,7 +13,6 @@ namespace Xamarin.Essentials
     {
         static readonly object gate = new object();
         static Dictionary<string, string> values;
-        static string loadedPath;
 
         public static string Get(string key, string defaultValue)
         {
@@ -63,22 +63,17 @@ namespace Xamarin.Essentials
 
         static Dictionary<string, string> Load()
         {
-            var path = FilePath();
-            if (values == null || path != loadedPath)
-            {
-                values = File.Exists(path)
-                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? new Dictionary<string, string>()
+            if (values == null)
+                values = File.Exists(FilePath())
+                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath())) ?? new Dictionary<string, string>()
                     : new Dictionary<string, string>();
-                loadedPath = path;
-            }
             return values;
         }
 
         static void Save()
         {
-            var dir = Path.GetDirectoryName(Path.GetFullPath(loadedPath));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(loadedPath, JsonConvert.SerializeObject(values, Formatting.Indented));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath())));
+            File.WriteAllText(FilePath(), JsonConvert.SerializeObject(values, Formatting.Indented));
         }
     }
 
@@ -97,9 +92,7 @@ namespace Xamarin.Essentials
         // The phone's mail app takes the message and prints it.
         public static Task ComposeAsync(EmailMessage message)
         {
-            if (message == null)
-                throw new ArgumentNullException(nameof(message));
-            var to = string.Join(", ", message.To ?? new List<string>());
+            var to = string.Join(", ", message.To);
             Console.WriteLine($"[email] to: {to} | subject: {message.Subject} | body: {message.Body}");
             return Task.CompletedTask;
         }
@@ -111,7 +104,9 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        public static string BuildString => "1";
+        // The build number of the app's assembly (the running Application's, else the entry program's).
+        public static string BuildString =>
+            ((Xamarin.Forms.Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly())?.GetName().Version?.Build ?? 0).ToString();
     }
 
     public readonly struct DevicePlatform

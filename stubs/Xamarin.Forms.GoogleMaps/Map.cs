@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms.GoogleMaps
 {
-    public enum MapType { Street, Satellite, Hybrid, Terrain, None }
+    public enum MapType { Street, Satellite, Hybrid, Terrain }
 
     public struct Position : IEquatable<Position>
     {
@@ -19,22 +19,19 @@ namespace Xamarin.Forms.GoogleMaps
         public override int GetHashCode() => Latitude.GetHashCode() * 397 ^ Longitude.GetHashCode();
         public static bool operator ==(Position a, Position b) => a.Equals(b);
         public static bool operator !=(Position a, Position b) => !a.Equals(b);
-        public override string ToString() => $"({Latitude}, {Longitude})";
     }
 
     public struct Distance
     {
-        public Distance(double meters) { Meters = meters; }
-        public double Meters { get; }
+        public Distance(double meters) { }
         public static Distance FromMeters(double meters) => new Distance(meters);
     }
 
     public class MapSpan
     {
-        public MapSpan(Position center, Distance radius) { Center = center; Radius = radius; }
+        public MapSpan(Position center) { Center = center; }
         public Position Center { get; }
-        public Distance Radius { get; }
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius);
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center);
     }
 
     public class CameraPosition
@@ -59,18 +56,11 @@ namespace Xamarin.Forms.GoogleMaps
 
     public class BitmapDescriptor
     {
-        internal BitmapDescriptor(byte[] bytes) { Bytes = bytes; }
-        public byte[] Bytes { get; }
     }
 
     public static class BitmapDescriptorFactory
     {
-        public static BitmapDescriptor FromStream(Stream stream)
-        {
-            var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            return new BitmapDescriptor(copy.ToArray());
-        }
+        public static BitmapDescriptor FromStream(Stream stream) => new BitmapDescriptor();
     }
 
     public class Pin
@@ -106,7 +96,6 @@ namespace Xamarin.Forms.GoogleMaps
     {
         public PinClickedEventArgs(Pin pin) { Pin = pin; }
         public Pin Pin { get; }
-        public bool Handled { get; set; }
     }
 
     public class CameraMoveStartedEventArgs : EventArgs
@@ -163,14 +152,11 @@ namespace Xamarin.Forms.GoogleMaps
         // As if the user dragged the map (isGesture true) or the platform moved it.
         public void SendCameraMoveStarted(bool isGesture) => CameraMoveStarted?.Invoke(this, new CameraMoveStartedEventArgs(isGesture));
 
-        // As if the user tapped the pin: unless a handler sets Handled, the pin becomes selected.
-        public bool SendPinClicked(Pin pin)
+        // As if the user tapped the pin: the pin becomes selected.
+        public void SendPinClicked(Pin pin)
         {
-            var args = new PinClickedEventArgs(pin);
-            PinClicked?.Invoke(this, args);
-            if (!args.Handled)
-                SelectedPin = pin;
-            return args.Handled;
+            PinClicked?.Invoke(this, new PinClickedEventArgs(pin));
+            SelectedPin = pin;
         }
 
         private void Move(Position target, double? zoom)
