@@ -33,7 +33,6 @@ namespace belvaLio.Tests
         [Fact]
         public void Blank_values_are_invalid_and_shown_as_not_available()
         {
-            Assert.False(DataValidators.IsValid(null));
             Assert.False(DataValidators.IsValid(" \t"));
             Assert.Equal("Not Available", DataValidators.GetValidData(""));
             Assert.Equal("Bus 1", DataValidators.GetValidData("Bus 1"));

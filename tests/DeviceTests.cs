@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using belvaLio.Common;
 using belvaLio.Models;
@@ -41,21 +42,21 @@ namespace belvaLio.Tests
         }
 
         [Fact]
-        public void GetData_reports_once_with_the_reply_or_offline_with_none()
+        public async Task GetData_reports_once_with_the_reply_or_offline_with_none()
         {
             Start();
             var service = new HttpServices();
             var replies = new List<(HttpResponseMessage Response, string Message)>();
             service.OnDataReceive += (sender, response, message) => replies.Add((response, message));
             var fields = new Dictionary<string, string> { { "unit_id", "2" } };
-            service.GetData(ServiceConstants.mainURL + "/employee_stop_list", fields, HttpMethod.Post).Wait();
+            await service.GetData(ServiceConstants.mainURL + "/employee_stop_list", fields, HttpMethod.Post);
             var reply = Assert.Single(replies);
-            Assert.Contains("\"stop_list\"", reply.Response.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"stop_list\"", await reply.Response.Content.ReadAsStringAsync());
             Assert.Equal("OK", reply.Message);
 
             replies.Clear();
             On(() => Network(false));
-            service.GetData(ServiceConstants.mainURL + "/employee_stop_list", fields, HttpMethod.Post).Wait();
+            await service.GetData(ServiceConstants.mainURL + "/employee_stop_list", fields, HttpMethod.Post);
             reply = Assert.Single(replies);
             Assert.Null(reply.Response);
             Assert.Equal("You don't have internet connection. Connect the internet to continue.", reply.Message);

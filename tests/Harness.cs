@@ -68,7 +68,7 @@ namespace belvaLio.Tests
         public static void WaitForLine(string text) => PhoneHead.WaitForLine(text);
         public static bool Shown(string text) => PhoneHead.Lines.Any(l => l.Contains(text));
 
-        public static Page Detail(App app) => On(() => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage);
+        public static Page Detail(App app) => On(() => ((NavigationPage)((FlyoutPage)app.MainPage).Detail).CurrentPage);
 
         // A fetch the test makes itself, as another phone of the same passenger would.
         public static string Post(string endpoint, Dictionary<string, string> fields)

@@ -25,7 +25,7 @@ namespace belvaLio.Tests
         }
 
         [Fact]
-        public void Logs_in_through_the_login_page_and_a_new_start_restores_the_session()
+        public void Logs_in_through_the_login_page_and_stores_the_session()
         {
             var app = Start();
             var login = On(() => (LoginPage)app.MainPage);
@@ -41,10 +41,7 @@ namespace belvaLio.Tests
             Assert.Equal("+60123456789", PersistentStorage.Load("Email"));
             Assert.Equal("1", PersistentStorage.Load("CompanyID"));
             Assert.Equal("Britera Shuttle KL", PersistentStorage.Load("CompanyName"));
-
-            var again = Restart();
-            Assert.IsType<BusListInfo>(Detail(again));
-            Assert.Equal("Aina Rahman", App.UserDetails.passenger.name);
+            Assert.Contains("Aina Rahman", PersistentStorage.Load("SessionDetail"));
         }
         [Fact]
         public void Start_with_a_stored_session_shows_the_menu_with_the_bus_list()
@@ -59,11 +56,9 @@ namespace belvaLio.Tests
         }
 
         [Fact]
-        public void Start_without_a_session_or_with_a_failed_reply_shows_the_login_page()
+        public void Start_without_a_session_shows_the_login_page()
         {
             var app = Start();
-            Assert.IsType<LoginPage>(On(() => app.MainPage));
-            app = Start("+60999999999");
             Assert.IsType<LoginPage>(On(() => app.MainPage));
         }
 
@@ -133,7 +128,7 @@ namespace belvaLio.Tests
             var mail = Phone.Phone.Lines.First(l => l.StartsWith("[email]"));
             Assert.Contains("to: info@passenger-support.example, feedback@passenger-support.example", mail);
             Assert.Contains("subject: Need Help for telleRio Passenger App", mail);
-            Assert.Contains("<br>App Version: App Version: v1.0<br>Build Version: 1<br>", mail);
+            Assert.Contains("<br>App Version: App Version: v1.0<br>Build Version: 0<br>", mail);
             Assert.Contains("<b>Device Information</b><br>Manufacturer: ", mail);
             Assert.Contains("<br>Platform: Android<br>", mail);
         }

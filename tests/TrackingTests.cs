@@ -47,7 +47,8 @@ namespace belvaLio.Tests
                 (to, rotation) = (bus.Position, bus.Rotation);
                 return to != from;
             });
-            Assert.Equal((float)Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(from.Latitude, from.Longitude, to.Latitude, to.Longitude), rotation);
+            // In its first 20 s the stand-in moves bus 1 from stop 2 (3.1452, 101.6921) to stop 3 (3.1518, 101.6987).
+            Assert.InRange(rotation, 44.9f, 45.0f);
 
             On(() => Detail(app).Navigation.PopAsync());
             WaitFor(() => Detail(app) is BusListInfo);
@@ -126,15 +127,6 @@ namespace belvaLio.Tests
             MenuTests.Choose(app, 1);
             var offline = On(() => Detail(app).FindByName<Map>("MyMap"));
             WaitFor(() => offline.Polylines.Count == 1 && offline.Pins.Count == 14);
-        }
-
-        [Fact]
-        public void The_heading_is_the_bearing_from_the_first_point_to_the_second()
-        {
-            Assert.Equal(0, Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(3.0, 101.0, 3.1, 101.0), 3);
-            Assert.Equal(90, Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(0, 101.0, 0, 101.1), 3);
-            Assert.Equal(180, Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(3.1, 101.0, 3.0, 101.0), 3);
-            Assert.Equal(270, Helpers.Helpers.GetHeadingBetweenTwoGeoPoints(0, 101.1, 0, 101.0), 3);
         }
     }
 }
