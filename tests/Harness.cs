@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Collections.Generic;
 using belvaLio.Manager;
 using Microsoft.AspNetCore.Builder;
-using Plugin.Connectivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -57,10 +56,7 @@ namespace belvaLio.Tests
             SessionManager.setEmail(phone);
         }
 
-        public static void Network(bool on)
-        {
-            ((Plugin.Connectivity.ConnectivityImplementation)CrossConnectivity.Current).SetConnected(on);
-        }
+        public static void Network(bool on) => PhoneHead.Network(on);
 
         public static T On<T>(Func<T> function) => PhoneHead.Invoke(function);
         public static void On(Action action) => PhoneHead.Invoke(action);

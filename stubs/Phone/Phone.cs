@@ -74,13 +74,16 @@ namespace Phone
                 case "scroll" when view is ScrollView scroll: ((IScrollViewController)scroll).SetScrolledPosition(0, scroll.ContentSize.Height - scroll.Height); break;
                 case "drag" when view is Map map: map.SendCameraMoveStarted(true); break;
                 case "pin" when view is Map pins: pins.SendPinClicked(pins.Pins.First(p => p.Label == words[2])); break;
-                case "network": ((ConnectivityImplementation)CrossConnectivity.Current).SetConnected(words[1] == "on"); break;
+                case "network": Network(words[1] == "on"); break;
                 case "push": MessagingCenter.Send(new Notification { Title = words[1], Message = words.ElementAtOrDefault(2) }, "NotificationData"); break;
                 case "menu": var menu = (FlyoutPage)Application.Current.MainPage; menu.IsPresented = !menu.IsPresented; break;
                 case "back": ((FlyoutPage)Application.Current.MainPage).Detail.Navigation.PopAsync(); break;
                 default: Console.WriteLine("[phone] can't " + string.Join(" ", words)); break;
             }
         }
+
+        // Switches the phone's network off or on.
+        public static void Network(bool on) => ((ConnectivityImplementation)CrossConnectivity.Current).SetConnected(on);
 
         // The n-th element of that x:Name (else of that type) on the popups and the shown pages, the menu before
         // the detail.
