@@ -64,16 +64,20 @@ namespace Xamarin.Essentials
         static Dictionary<string, string> Load()
         {
             if (values == null)
-                values = File.Exists(FilePath())
-                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath())) ?? new Dictionary<string, string>()
+            {
+                var path = FilePath();
+                values = File.Exists(path)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? new Dictionary<string, string>()
                     : new Dictionary<string, string>();
+            }
             return values;
         }
 
         static void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath())));
-            File.WriteAllText(FilePath(), JsonConvert.SerializeObject(values, Formatting.Indented));
+            var path = FilePath();
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonConvert.SerializeObject(values, Formatting.Indented));
         }
     }
 
