@@ -69,10 +69,15 @@ namespace belvaLio
             try
             {
                 string getSessionDetail = SessionManager.getSessionDetail();
-                // An empty session leaves UserDetails null, but the bus list still opens.
+                // An empty session shows the login page.
                 if (!String.IsNullOrEmpty(getSessionDetail))
                 {
                     UserDetails = JsonConvert.DeserializeObject<LoginModel>(getSessionDetail);
+                }
+                else
+                {
+                    MainPage = new LoginPage();
+                    return;
                 }
 
 				MainMenuMasterPage masterPage = new MainMenuMasterPage();

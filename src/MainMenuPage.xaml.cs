@@ -32,6 +32,8 @@ namespace belvaLio
                 IsGestureEnabled = false;
             }
 
+            // Unsubscribing first stops a repeat OnAppearing from attaching the handler twice.
+            MainMenuMasterPage.ListView.ItemSelected -= OnItemSelected;
             MainMenuMasterPage.ListView.ItemSelected += OnItemSelected;
 
             if (Device.RuntimePlatform == "UWP")

@@ -102,6 +102,12 @@ namespace belvaLio.Tests
         {
             var app = Start("+60123456789");
             WaitFor(() => PersistentStorage.Load("token") != "");
+            // The menu page disappears and appears again, as around a modal page or on resume.
+            On(() =>
+            {
+                app.MainPage.SendDisappearing();
+                app.MainPage.SendAppearing();
+            });
             Phone.Phone.AcceptAlerts = false;
             try
             {
@@ -113,6 +119,7 @@ namespace belvaLio.Tests
                 Phone.Phone.AcceptAlerts = true;
             }
             Assert.IsType<MainMenuPage>(On(() => app.MainPage));
+            Assert.Single(Phone.Phone.Lines, l => l.EndsWith("Are you sure want to sign out?"));
             Assert.NotEqual("", PersistentStorage.Load("SessionDetail"));
 
             Choose(app, 4);
@@ -121,6 +128,10 @@ namespace belvaLio.Tests
             Assert.Equal("", PersistentStorage.Load("CompanyID"));
             Assert.Equal("+60123456789", PersistentStorage.Load("Email"));
             Assert.StartsWith("push-", PersistentStorage.Load("token"));
+
+            // A new start in the same process (statics kept, as Android may do) shows the login page.
+            var again = Phone.Phone.Start(Url);
+            Assert.IsType<LoginPage>(On(() => again.MainPage));
         }
     }
 }

@@ -116,6 +116,7 @@ namespace belvaLio.Tests
             WaitForLine("[alert] failed: Phone number is not registered.");
             WaitFor(() => proceed.IsEnabled);
             Assert.Same(login, On(() => app.MainPage));
+            Assert.Equal("", PersistentStorage.Load("SessionDetail"));
         }
 
         [Fact]

@@ -58,11 +58,11 @@ namespace belvaLio.Services
 						return null;
 					}
 
-					// The raw reply is stored as the session before it is parsed, so a body that
-					// fails to deserialize is still kept while App.UserDetails stays unchanged and
-					// null is returned.
-					SessionManager.setSessionDetail(content);
+					// The raw reply is stored as the session only once it has parsed with the
+					// success status, so an error reply never becomes the session.
 					App.UserDetails = JsonConvert.DeserializeObject<LoginModel>(content);
+					if (App.UserDetails.Status.Equals("success"))
+						SessionManager.setSessionDetail(content);
 					return App.UserDetails;
 				}
 				catch (Exception ex)
