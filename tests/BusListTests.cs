@@ -19,7 +19,7 @@ namespace belvaLio.Tests
         internal static List<BusList> Shown(SfListView list) => On(() => list.ItemsSource?.Cast<BusList>().ToList() ?? new List<BusList>());
         static List<View> Views(SfListView list) => On(() => ((StackLayout)list.Content).Children.ToList());
         internal static View ViewOf(SfListView list, string busId) => Views(list).First(v => ((BusList)v.BindingContext).bus_id == busId);
-        static T Find<T>(View view) where T : View => On(() => ((Grid)((ContentView)view).Content).Children.OfType<T>().First());
+        internal static T Find<T>(View view) where T : View => On(() => ((Grid)((ContentView)view).Content).Children.OfType<T>().First());
 
         // The placeholder art (and a unit's logo from the web service) carries its name in its PNG text chunk.
         internal static bool Is(ImageSource icon, string name)
@@ -81,6 +81,10 @@ namespace belvaLio.Tests
             list = List(Open(app));
             WaitFor(() => Shown(list).Count == 10);
             Assert.Equal("⭐", Shown(list).First(b => b.bus_id == "2").Changebtitle);
+
+            On(() => PersistentStorage.Remove("BusList"));
+            Restart();
+            WaitForLine("[loading] hidden");
         }
 
         [Fact]
@@ -133,6 +137,32 @@ namespace belvaLio.Tests
             Assert.Contains("\"bus_id\":\"3\"", Post("employee_bus_list_v1", new Dictionary<string, string> { { "unit_id", "1" }, { "employee_id", "1" } }).Replace(" ", "").Split('{').First(b => b.Contains("\"fav\":\"1\"") && b.Contains("\"bus_id\":\"3\"")));
             On(() => Find<Button>(ViewOf(list, "1")).SendClicked());
             WaitFor(() => Find<Button>(ViewOf(list, "1")).Text == "☆");
+        }
+
+        [Fact]
+        public void A_star_keeps_the_favourites_or_search_view_and_one_refresh_loop_that_a_search_pauses()
+        {
+            Start("+60123456789");
+            Loops.Count();
+            var page = Open(Restart());
+            var list = List(page);
+            WaitFor(() => Shown(list).Count == 10);
+            var (one, nine) = (Shown(list)[0], Shown(list)[8]);
+            On(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
+            On(() => Find<Button>(ViewOf(list, "9")).SendClicked());
+            WaitFor(() => nine.fav == "0");
+            Assert.Equal(new[] { one }, Shown(list));
+            On(() => Find<Button>(ViewOf(list, "1")).SendClicked());
+            WaitFor(() => one.fav == "0");
+            Assert.Empty(Shown(list));
+            Assert.Equal(1, Loops.Live);
+
+            On(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
+            On(() => page.FindByName<SearchBar>("SearchBar").Text = "b-0");
+            On(() => Find<Button>(ViewOf(list, "3")).SendClicked());
+            WaitFor(() => Find<Button>(ViewOf(list, "3")).Text == "⭐");
+            WaitFor(() => Loops.Live == 0);
+            Assert.Equal(new[] { "B-01", "B-02", "B-03", "B-04", "B-05", "B-06", "B-07", "B-08" }, Shown(list).Select(b => b.bus_number));
         }
 
         [Fact]

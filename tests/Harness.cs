@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Collections.Generic;
+using System.Reflection;
 using belvaLio.Manager;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 using PhoneHead = Phone.Phone;
 
@@ -73,5 +75,42 @@ namespace belvaLio.Tests
         }
 
         public static void Tap(View view) => On(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+    }
+
+    // The Device.StartTimer loops that still run among those started since Count(), as the platform sees them.
+    public class Loops : DispatchProxy
+    {
+        static readonly HashSet<object> live = new HashSet<object>();
+        IPlatformServices platform;
+
+        public static int Live => Harness.On(() => live.Count);
+
+        public static void Count()
+        {
+            if (!(Device.PlatformServices is Loops))
+            {
+                var proxy = Create<IPlatformServices, Loops>();
+                ((Loops)(object)proxy).platform = Device.PlatformServices;
+                Device.PlatformServices = proxy;
+            }
+            Harness.On(() => live.Clear());
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == nameof(IPlatformServices.StartTimer))
+            {
+                var (tick, loop) = ((Func<bool>)args[1], new object());
+                live.Add(loop);
+                args[1] = (Func<bool>)(() =>
+                {
+                    if (tick())
+                        return true;
+                    live.Remove(loop);
+                    return false;
+                });
+            }
+            return method.Invoke(platform, args);
+        }
     }
 }

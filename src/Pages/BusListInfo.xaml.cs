@@ -126,14 +126,15 @@ namespace belvaLio.Pages
             }
         }
         bool IsKeepRun = true;
+        bool IsTimerRunning = false;
         /// <summary>
-        /// Each call with true starts a further Device.StartTimer loop. All loops share IsKeepRun,
-        /// so one call with false stops every one of them at its next tick.
+        /// A call with true starts a Device.StartTimer loop unless one is still running; a call with
+        /// false stops it at its next tick.
         /// </summary>
         public void startTimer(bool run)
         {
             IsKeepRun = run;
-            if (IsKeepRun)
+            if (IsKeepRun && !IsTimerRunning)
             {
                 // map_refresh is a count of seconds, parsed from text. A missing or non-numeric
                 // value throws here.
@@ -147,9 +148,11 @@ namespace belvaLio.Pages
 
                     // Returning false ends this Device.StartTimer loop. Returning true schedules
                     // the next tick.
+                    IsTimerRunning = IsKeepRun;
                     return IsKeepRun;
 
                 });
+                IsTimerRunning = true;
             }
         }
         /// <summary>
@@ -317,7 +320,7 @@ namespace belvaLio.Pages
                 {
                    
                     // When offline, the last successful response is shown instead. With no cache,
-                    // nothing changes and no alert appears.
+                    // the loading overlay is hidden, nothing changes and no alert appears.
                     if (PersistentStorage.Load("BusList") != null && !string.IsNullOrEmpty(PersistentStorage.Load("BusList")))
                     {
                         var dataobj = JsonConvert.DeserializeObject<BusListModel>(PersistentStorage.Load("BusList"));
@@ -345,6 +348,8 @@ namespace belvaLio.Pages
                             }
                         }
                     }
+                    else if (load)
+                        UserDialogs.Instance.HideLoading();
                 }
             }
             catch (Exception ex)
@@ -415,7 +420,9 @@ namespace belvaLio.Pages
                                 loadbusLists[item].Changebtitle = "☆";
                             }
 
-                            listView.ItemsSource = (loadbusLists);
+                            // The shown view is built again as it stands: favourites only and the
+                            // search text, if any, still apply.
+                            SearchBar_TextChanged(SearchBar, new TextChangedEventArgs(SearchBar.Text, SearchBar.Text));
 
                         }
                         else
@@ -448,8 +455,9 @@ namespace belvaLio.Pages
             finally
             {
                 // The refresh timer stops while the favourite request runs, so a list rebuild
-                // cannot replace the items being edited. It restarts however the request ends.
-                startTimer(true);
+                // cannot replace the items being edited. It restarts however the request ends,
+                // unless a search is shown, which keeps it paused.
+                startTimer(String.IsNullOrWhiteSpace(SearchBar.Text));
             }
         }
 
@@ -458,7 +466,7 @@ namespace belvaLio.Pages
             try
             {
                 // Pauses refresh before looking up the tapped item, and the catch restarts it if
-                // the lookup throws.
+                // the lookup throws, unless a search is shown.
                 startTimer(false);
 
                 var item = loadbusLists.First(bus => bus.bus_id == ((Button)sender).CommandParameter.ToString());
@@ -469,7 +477,7 @@ namespace belvaLio.Pages
             }
             catch (Exception ex)
             {
-                startTimer(true);
+                startTimer(String.IsNullOrWhiteSpace(SearchBar.Text));
             }
         }
 
