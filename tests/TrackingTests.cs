@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using belvaLio.Common;
 using belvaLio.Pages;
@@ -26,9 +27,23 @@ namespace belvaLio.Tests
         }
 
         [Fact]
-        public void The_live_view_shows_stops_the_unit_and_the_bus_and_moves_the_bus()
+        public void The_live_view_shows_stops_the_unit_and_the_bus_and_moves_the_bus_on_a_comma_decimal_phone()
         {
             var app = Start("+60123456789");
+            var culture = On(() => CultureInfo.CurrentCulture);
+            On(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            try
+            {
+                Moves_the_bus(app);
+            }
+            finally
+            {
+                On(() => CultureInfo.CurrentCulture = culture);
+            }
+        }
+
+        static void Moves_the_bus(App app)
+        {
             var live = OpenLive(app, "1");
             var map = On(() => live.FindByName<Map>("MyMap"));
             WaitFor(() => map.Pins.Count == 6);
@@ -37,6 +52,7 @@ namespace belvaLio.Tests
             {
                 Assert.Equal(new[] { "Stop 1", "Stop 2", "Stop 3", "Stop 4", "Britera Shuttle KL", "Venue: B-01 (WKL 1001)" }, map.Pins.Select(p => p.Label));
                 Assert.Equal(5, map.Circles.Count);
+                Assert.Equal(new Position(3.1390, 101.6869), map.Pins[4].Position);
                 Assert.Same(bus, map.SelectedPin);
             });
             var from = On(() => bus.Position);
@@ -80,18 +96,51 @@ namespace belvaLio.Tests
             var recentre = On(() => live.FindByName<ImageButton>("busCenterBTN"));
             WaitFor(() => map.Pins.Count == 6);
             On(() => map.SendCameraMoveStarted(true));
-            Assert.False(FleetLiveView.IsAutoMoveCamera);
+            Assert.False(live.IsAutoMoveCamera);
             Assert.True(On(() => recentre.IsVisible));
 
             On(() => ((IButtonController)recentre).SendClicked());
-            Assert.True(FleetLiveView.IsAutoMoveCamera);
+            Assert.True(live.IsAutoMoveCamera);
             Assert.False(On(() => recentre.IsVisible));
             WaitFor(() => map.CameraPosition.Target == map.Pins[5].Position);
 
             On(() => map.SendCameraMoveStarted(true));
             On(() => map.SendPinClicked(map.Pins[5]));
-            Assert.True(FleetLiveView.IsAutoMoveCamera);
+            Assert.True(live.IsAutoMoveCamera);
             Assert.False(On(() => recentre.IsVisible));
+
+            // A live view opened after the user panned another one follows its bus.
+            On(() => map.SendCameraMoveStarted(true));
+            On(() => Detail(app).Navigation.PopAsync());
+            var again = OpenLive(app, "1");
+            map = On(() => again.FindByName<Map>("MyMap"));
+            WaitFor(() => map.Pins.Count == 6);
+            var first = On(() => map.Pins[5].Position);
+            WaitFor(() => map.Pins[5].Position != first && map.CameraPosition.Target == map.Pins[5].Position);
+        }
+
+        [Fact]
+        public void A_first_load_that_fails_is_tried_again_and_the_recentre_button_waits_for_the_bus()
+        {
+            var app = Start("+60123456789");
+            WaitFor(() => Shown(List(Open(app))).Count == 10);
+            On(() => ServiceConstants.mainURL = "http://127.0.0.1:1/index.php?admin");
+            var live = OpenLive(app, "1");
+            var map = On(() => live.FindByName<Map>("MyMap"));
+            WaitFor(() => !live.FindByName<ActivityIndicator>("Loader").IsVisible);
+            On(() => map.SendCameraMoveStarted(true));
+            On(() => ((IButtonController)live.FindByName<ImageButton>("busCenterBTN")).SendClicked());
+            Assert.True(live.IsAutoMoveCamera);
+            On(() => ServiceConstants.mainURL = Url + "index.php?admin");
+            WaitFor(() => map.Pins.Count == 6);
+
+            On(() => Detail(app).Navigation.PopAsync());
+            On(() => Network(false));
+            On(() => Find<ImageButton>(ViewOf(List(Open(app)), "2")).SendClicked());
+            WaitFor(() => Detail(app) is FleetLiveView);
+            map = On(() => Detail(app).FindByName<Map>("MyMap"));
+            On(() => Network(true));
+            WaitFor(() => map.Pins.Count == 5);
         }
 
         [Fact]

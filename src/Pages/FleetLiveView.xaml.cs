@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using belvaLio.Common;
@@ -26,7 +27,7 @@ namespace belvaLio.Pages
         private double LastLatitude { get; set; }
         private double LastLongitude { get; set; }
 
-        public static bool IsAutoMoveCamera = true;
+        public bool IsAutoMoveCamera = true;
 
         public BusList Selectedbus { get; set; }
         public BusTrackModel FleetViewData { get; set; }
@@ -95,14 +96,14 @@ namespace belvaLio.Pages
         private void SetSchoolLocation()
         {
             MyMap.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(
-                new Position(double.Parse(App.UserDetails.unit.lat), double.Parse(App.UserDetails.unit.lang)), 16.0);
+                new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture), double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture)), 16.0);
             if (Device.RuntimePlatform.Equals(Device.iOS))
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await MyMap.MoveCamera(
                         CameraUpdateFactory.NewPositionZoom(
-                            new Position(double.Parse(App.UserDetails.unit.lat),
-                                double.Parse(App.UserDetails.unit.lang)), 16.0
+                            new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture),
+                                double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture)), 16.0
                         )
                     );
                     MyMap.IsVisible = true;
@@ -125,9 +126,9 @@ namespace belvaLio.Pages
                     TimeSpan.FromSeconds(int.Parse(App.UserDetails.unit.map_refresh))
                     , () =>
                     {
-                        // Until the first load has placed the pins, ticks do nothing; the first
-                        // LoadMap comes from InitiateMap.
-                        if (IsPinIntialized)
+                        // Until a load has placed the pins, a tick only retries once the last
+                        // attempt has ended; the first LoadMap comes from InitiateMap.
+                        if (IsPinIntialized || !IsFirst)
                             LoadMap();
                         //break timer based on flag
                         return IsKeepRun;
@@ -146,22 +147,26 @@ namespace belvaLio.Pages
         // Loads the bus location and places or moves the bus pin on the map
         private async void LoadMap()
         {
+            // Until the pins are placed, each attempt counts as the first one.
+            if (!IsPinIntialized)
+                IsFirst = true;
             var networkConnection = CrossConnectivity.Current.IsConnected;
             // When the device reports no connection, the remote host is probed on port 443 with a
-            // 5000 ms timeout before giving up; with no network the whole load is skipped.
+            // 5000 ms timeout before giving up; with no network the load is skipped and the loader
+            // hidden.
             if (!networkConnection)
                 networkConnection =
                     await CrossConnectivity.Current.IsRemoteReachable(ServiceConstants.RemoteHost, 443, 5000);
             if (networkConnection)
                 try
                 {
-                    // IsFirst is cleared in the finally block, so this Android reveal runs only on
-                    // the first load.
+                    // IsFirst is cleared in the finally block, so this Android reveal runs only
+                    // until a load has placed the pins.
                     if (IsFirst && Device.RuntimePlatform.Equals(Device.Android))
                     {
                         MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(
-                            new Position(double.Parse(App.UserDetails.unit.lat),
-                                double.Parse(App.UserDetails.unit.lang)), Distance.FromMeters(40)), true); // Only for Android
+                            new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture),
+                                double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture)), Distance.FromMeters(40)), true); // Only for Android
                         MyMap.IsVisible = true;
                         await MyMap.FadeTo(1, 100);
                     }
@@ -179,9 +184,9 @@ namespace belvaLio.Pages
                             {
                                 // Last position starts equal to the first fix, so the first
                                 // bearing in ShowMap is measured from here.
-                                Latitude = double.Parse(valData.bus_location.lat);
+                                Latitude = double.Parse(valData.bus_location.lat, CultureInfo.InvariantCulture);
                                 LastLatitude = Latitude;
-                                Longitude = double.Parse(valData.bus_location.lang);
+                                Longitude = double.Parse(valData.bus_location.lang, CultureInfo.InvariantCulture);
                                 LastLongitude = Longitude;
                                 var pin = new Pin
                                 {
@@ -291,6 +296,11 @@ namespace belvaLio.Pages
                     IsFirst = false;
                     IsLoader(false);
                 }
+            else
+            {
+                IsFirst = false;
+                IsLoader(false);
+            }
         }
         private async Task GetStops()
         {
@@ -331,15 +341,15 @@ namespace belvaLio.Pages
                                         Helpers.Helpers.GetFileFromResource("Images/Assets/stop.png")),
                                 TranslateAnimation = 0f,
                                 RotateAnimation = 0f,
-                                Position = new Position(double.Parse(stopData.stop_list[i].lat),
-                                    double.Parse(stopData.stop_list[i].lang))
+                                Position = new Position(double.Parse(stopData.stop_list[i].lat, CultureInfo.InvariantCulture),
+                                    double.Parse(stopData.stop_list[i].lang, CultureInfo.InvariantCulture))
                             };
                             // The stop circle is 30 m although the stop entry records a radius of
                             // 50.
                             var apiCircle = new Circle()
                             {
-                                Center = new Position(double.Parse(stopData.stop_list[i].lat),
-                                    double.Parse(stopData.stop_list[i].lang)),
+                                Center = new Position(double.Parse(stopData.stop_list[i].lat, CultureInfo.InvariantCulture),
+                                    double.Parse(stopData.stop_list[i].lang, CultureInfo.InvariantCulture)),
                                 Radius = new Distance(30)
                             };
                             apiCircle.StrokeColor = Color.FromHex("#88FF0000");
@@ -378,13 +388,13 @@ namespace belvaLio.Pages
                                 Helpers.Helpers.GetFileFromResource("Images/Assets/factory.png")),
                         TranslateAnimation = 0f,
                         RotateAnimation = 0f,
-                        Position = new Position(double.Parse(App.UserDetails.unit.lat),
-                            double.Parse(App.UserDetails.unit.lang))
+                        Position = new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture),
+                            double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture))
                     };
                     var unitCircle = new Circle
                     {
-                        Center = new Position(double.Parse(App.UserDetails.unit.lat),
-                            double.Parse(App.UserDetails.unit.lang)),
+                        Center = new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture),
+                            double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture)),
                         Radius = new Distance(50)
                     };
                     unitCircle.StrokeColor = Color.FromHex("#881EFF00");
@@ -420,8 +430,8 @@ namespace belvaLio.Pages
             // This runs before Latitude and Longitude are updated, so it recentres on the previous
             // position.
             SetRegion(true);
-            Latitude = double.Parse(fleetview.lat);
-            Longitude = double.Parse(fleetview.lang);
+            Latitude = double.Parse(fleetview.lat, CultureInfo.InvariantCulture);
+            Longitude = double.Parse(fleetview.lang, CultureInfo.InvariantCulture);
 
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -582,8 +592,9 @@ namespace belvaLio.Pages
                 }
             });
 
-            // Selecting the bus pin shows its label after recentring.
-            MyMap.SelectedPin = MyMap.Pins[stops.Count + 1];
+            // Selecting the bus pin shows its label after recentring, once the pin is placed.
+            if (IsPinIntialized)
+                MyMap.SelectedPin = MyMap.Pins[stops.Count + 1];
             IsAutoMoveCamera = true;
             busCenterBTN.IsVisible = false;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Acr.UserDialogs;
 using belvaLio.Common;
@@ -24,7 +25,7 @@ namespace belvaLio.Pages.DataPages
         {
             InitializeComponent();
             MyMap.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(
-                new Position(double.Parse(App.UserDetails.unit.lat), double.Parse(App.UserDetails.unit.lang)), 14.0);
+                new Position(double.Parse(App.UserDetails.unit.lat, CultureInfo.InvariantCulture), double.Parse(App.UserDetails.unit.lang, CultureInfo.InvariantCulture)), 14.0);
         }
 
         protected override void OnAppearing()
@@ -84,7 +85,7 @@ namespace belvaLio.Pages.DataPages
         {
             foreach (var stop in stopList)
             {
-                var position = new Position(double.Parse(stop.lat), double.Parse(stop.lang));
+                var position = new Position(double.Parse(stop.lat, CultureInfo.InvariantCulture), double.Parse(stop.lang, CultureInfo.InvariantCulture));
                 MyMap.Pins.Add(new Pin
                 {
                     Anchor = new Point(0.5, 0.5),
@@ -110,7 +111,7 @@ namespace belvaLio.Pages.DataPages
             var line = new Polyline { StrokeColor = Palette.AltTheme, StrokeWidth = 4 };
             foreach (var point in points)
             {
-                var position = new Position(double.Parse(point.lat), double.Parse(point.lang));
+                var position = new Position(double.Parse(point.lat, CultureInfo.InvariantCulture), double.Parse(point.lang, CultureInfo.InvariantCulture));
                 MyMap.Pins.Add(new Pin { Label = point.time, Position = position });
                 line.Positions.Add(position);
             }
