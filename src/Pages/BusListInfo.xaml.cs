@@ -99,7 +99,7 @@ namespace belvaLio.Pages
         private void ImageButton_Clicked(object sender, EventArgs e)
         {
             var id = ((ImageButton)sender).CommandParameter.ToString();
-            var item = busLists.First(bus => bus.bus_id == ((ImageButton)sender).CommandParameter.ToString());
+            var item = busLists.First(bus => bus.bus_id == id);
 
             if (item.login_status.Equals("1"))
             {
@@ -527,9 +527,6 @@ namespace belvaLio.Pages
 
                 if (string.IsNullOrEmpty(item.login_status))
                     item.login_status = "0";
-
-                if (string.IsNullOrEmpty(item.fav))
-                    item.fav = "0";
 
                 if (string.IsNullOrEmpty(item.fav))
                     item.fav = "0";
