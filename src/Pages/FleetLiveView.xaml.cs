@@ -409,11 +409,11 @@ namespace belvaLio.Pages
         /// <summary>
         /// Recentres only when asked, when pins exist and while auto-follow is on.
         /// </summary>
-        public void SetRegion(bool a)
+        public void SetRegion(bool recentre)
         {
             try
             {
-                if (a && MyMap.Pins.Count > 0 && IsAutoMoveCamera)
+                if (recentre && MyMap.Pins.Count > 0 && IsAutoMoveCamera)
                     MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Latitude, Longitude), Distance.FromMeters(40)),
                         true);
             }
