@@ -40,15 +40,15 @@ namespace belvaLio
 
             // The photo URL is the service base plus the unit logo; App.UserDetails, unit and
             // passenger must be set before this page is built.
+            // Cached for one day (TimeSpan of 1 day, 0 h, 0 m, 0 s), so a changed photo at the
+            // same URL can show late.
             UserImage.Source = new UriImageSource
             {
-                Uri = new System.Uri(Common.ServiceConstants.userphotoURL + App.UserDetails.unit.logo + ""),
+                Uri = new System.Uri(Common.ServiceConstants.userphotoURL + App.UserDetails.unit.logo),
                 CachingEnabled = true,
                 CacheValidity = new System.TimeSpan(1, 0, 0, 0)
             };
             UserName.Text = App.UserDetails.passenger.name;
-            // Cached for one day (TimeSpan of 1 day, 0 h, 0 m, 0 s), so a changed photo at the
-            // same URL can show late.
             UserId.Text = Manager.SessionManager.getEmail();
 
 
